@@ -25,7 +25,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		private Hsl offset;
 		private Hsl scale;
 
-		public HslAdjust() : base() { ProcessCore += new ProcessCallback(HslAdjust_ProcessCore); }
+		public HslAdjust() : base() { ProcessCore += new ProcessCallback(HslAdjust_ProcessCore); InplaceProcessCore += new InplaceProcessCallback(HslAdjust_InplaceProcessCore); }
 
 		#region Parameters
 
@@ -143,10 +143,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		}
 
 		/// <summary>
-		/// In-place variant that hands the locked pixels to native code. Rotate mode has no case
-		/// here and leaves the image untouched.
+		/// In-place step, run after HslAdjust_ProcessCore, that hands the locked pixels to native
+		/// code. Rotate mode has no case here and leaves the image untouched.
 		/// </summary>
-		void HslAdjust_InplaceProcessCore(ImageLock imageLock)
+		void HslAdjust_InplaceProcessCore(ImageLock imageLock, double pixelAspect)
 		{
 			switch (mode)
 			{
