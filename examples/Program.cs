@@ -63,7 +63,7 @@ namespace CoreGraphics.Example
 					{
 						EffectsCollection.Instance.DrawItem(new GraphicsState(g), new CanvasNode { Dimensions = new SizeF(162, 62) }, item, 1.0);
 					}
-					bitmap.Save(Path.Combine(folder, "Collection" + index++ + ".png"), System.Drawing.Imaging.ImageFormat.Png);
+					SavePng(bitmap, Path.Combine(folder, "Collection" + index++ + ".png"));
 				}
 			}
 
@@ -110,7 +110,20 @@ namespace CoreGraphics.Example
 			using (image)
 			using (Bitmap bitmap = ImageManager.Instance.BitmapFromImageLock(image))
 			{
-				bitmap.Save(Path.Combine(folder, name + ".png"), System.Drawing.Imaging.ImageFormat.Png);
+				SavePng(bitmap, Path.Combine(folder, name + ".png"));
+			}
+		}
+
+		/// <summary>Saves a premultiplied bitmap as a straight-alpha PNG (libgdiplus writes PArgb pixels unconverted).</summary>
+		static void SavePng(Bitmap bitmap, string path)
+		{
+			using (Bitmap straight = new Bitmap(bitmap.Width, bitmap.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+			{
+				using (Graphics g = Graphics.FromImage(straight))
+				{
+					g.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
+				}
+				straight.Save(path, System.Drawing.Imaging.ImageFormat.Png);
 			}
 		}
 	}
