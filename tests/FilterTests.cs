@@ -133,6 +133,7 @@ namespace CoreGraphics.Tests
 				new Glow(true) { Amount = 0.2, Color = green, InnerGlow = true }.Process(image, 1.0);
 				Color inside = Images.At(image, 10, 20);
 				Assert.True(inside.R < 230 && inside.G == 255);
+				Assert.Equal(0, Images.At(image, 5, 20).A);
 				Assert.Equal(Color.FromArgb(255, 255, 255, 255), Images.At(image, 20, 20));
 			}
 		}
@@ -227,8 +228,8 @@ namespace CoreGraphics.Tests
 		{
 			using (ImageLock image = Images.Filled(Color.FromArgb(255, 200, 30, 30)))
 			{
-				Color grey = Images.At(new HslAdjust { Mode = HslAdjust.AdjustmentMode.Rotate, Rotation = 90 }.Process(image, 1.0), 30, 30);
-				Assert.True(grey.R == grey.G && grey.G == grey.B);
+				Color green = Images.At(new HslAdjust { Mode = HslAdjust.AdjustmentMode.Rotate, Rotation = 90 }.Process(image, 1.0), 30, 30);
+				Assert.True(green.G > green.R && green.R > green.B);
 			}
 			using (ImageLock image = Images.Filled(Color.FromArgb(255, 128, 128, 128)))
 			{
@@ -238,8 +239,8 @@ namespace CoreGraphics.Tests
 			using (ImageLock image = Images.Filled(Color.FromArgb(255, 255, 0, 0)))
 			{
 				HslAdjust adjust = new HslAdjust { Mode = HslAdjust.AdjustmentMode.ScaleOffset, Scale = new Hsl(1, 1, 1), Offset = new Hsl(0.5, 0, 0) };
-				Color blue = Images.At(adjust.Process(image, 1.0), 30, 30);
-				Assert.True(blue.B > 150 && blue.R < 5 && blue.G < 5);
+				Color cyan = Images.At(adjust.Process(image, 1.0), 30, 30);
+				Assert.True(cyan.G > 250 && cyan.B > 250 && cyan.R < 5);
 			}
 		}
 

@@ -34,6 +34,7 @@ namespace CoreGraphics.Tests
 			Assert.Equal(White, Masked(MaskDefinition.Type.Rectangle, 5, 5, m => ((RectangleMask)m).Inverted = true));
 			Assert.InRange(Masked(MaskDefinition.Type.Rectangle, 15, 30, m => ((RectangleMask)m).Blur = 0.2).A, 1, 254);
 			Assert.Equal(0, Masked(MaskDefinition.Type.Rectangle, 16, 16, m => ((RectangleMask)m).CornerRadius = 1.0).A);
+			Assert.Equal(0, Masked(MaskDefinition.Type.Rectangle, 30, 30, m => ((RectangleMask)m).Width = 0).A);
 		}
 
 		[Fact]

@@ -73,6 +73,10 @@ namespace CoreGraphics.Tests
 			ControlValue.GetTangents(0, new ControlValue(2, ControlValue.SegmentType.Auto, 0, 0), new ControlValue(6, ControlValue.SegmentType.Adjustable, 1.5, 0), 0, 1, 1, 1, out t0, out t1, true);
 			Assert.Equal(3.0, t0);
 			Assert.Equal(-1.5, t1);
+
+			ControlValue split = new ControlValue(0, ControlValue.SegmentType.SplitAdjustable, 0.3, 0.8);
+			split.LockedTangents = true;
+			Assert.Equal(-0.8, split.Incoming);
 		}
 
 		[Fact]

@@ -19,6 +19,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 	{
 		[DllImport("CoreGraphics.Native.dll", EntryPoint = "ChannelMap")]
 		static extern bool ChannelMapNative( IntPtr ptr, int cbScan, int channel, int width, int height, ARGBPACKED[] lut );
+		[DllImport("CoreGraphics.Native.dll", EntryPoint = "MaskMultiply")]
+		static extern bool MaskMultiplyNative( IntPtr ptr, int cbScan, IntPtr ptrMask, int cbScanMask, int width, int height, int ixChannel, double maskScale, double maskOffset );
 
 		private double amount = 0.01;
 		private bool innerGlow = false;
@@ -125,8 +127,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 						ChannelMapNative(imageCopyBlur.Scan0, imageCopyBlur.Stride, 3, imageCopyBlur.Width, imageCopyBlur.Height, lut);
 						if (InnerGlow)
 						{
-							// Unlike the inner shadow, the inner glow is not clipped to the glyph
-							// mask, so its colour also reaches outside the glyphs.
+							// As with the inner shadow, the image's alpha clips the inner glow to
+							// the inside of the glyphs.
+							MaskMultiplyNative(imageCopyBlur.Scan0, imageCopyBlur.Stride, image.Scan0, image.Stride, imageCopyBlur.Width, imageCopyBlur.Height, 3, 1.0, 0.0);
 							Composite.Over(image, imageCopyBlur);
 						}
 						else

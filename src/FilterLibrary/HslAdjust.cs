@@ -76,7 +76,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 			set {scale = value;}
 		}
 		/// <summary>
-		/// Degrees to rotate the hues. Desaturates the image, 
+		/// Degrees to rotate the hues.
 		/// </summary>
 		[Display("_Rotation", 5)]
 		public float Rotation
@@ -118,9 +118,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 			{
 				case AdjustmentMode.Rotate:
 					// Rotation is held in degrees but the matrix takes radians; 90 becomes about
-					// 1.5708. Saturation is set to zero right after the rotation is applied.
+					// 1.5708.
 					cm.HueRotate((float)(rotation * Math.PI / 180), true);
-					cm.Saturation(0);
 					break;
 				case AdjustmentMode.Tint:
 					// The image is desaturated first so that any colourise step starts from grey.
@@ -134,9 +133,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 					}
 					break;
 				case AdjustmentMode.ScaleOffset:
-					// In this path ScaleOffset applies only a fixed 60 degree hue rotation. Scale
-					// and Offset are read only by the in-place native routine.
-					cm.HueRotate((float)(Math.PI / 3), false); // 60 degrees
+					// Scale and Offset are applied by the in-place native routine alone; the
+					// matrix stays identity.
 					break;
 			}
 			return cm.TransformImage(imageSrc, true);

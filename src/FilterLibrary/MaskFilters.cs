@@ -359,8 +359,8 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             rect.RectangleF = new System.Drawing.RectangleF((float)(xpos - width / 2),
                                                 (float)(ypos - height / 2),
                                                 (float)width, (float)height);
-            // A near-zero width or height skips drawing and multiplying, so the image is returned
-            // unmasked, even when inverted.
+            // A near-zero width or height skips drawing, so the empty mask hides the whole image,
+            // or keeps it whole when inverted.
             if (width > 0.00001 && height > 0.00001)
             {
                 rect.Style = new NodeLibrary.ShapeNodeStyle(opaque_white,
@@ -389,27 +389,27 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
                     GaussianBlur gblur = new GaussianBlur(blur, blur, ColorChannel.Blue);
                     im = gblur.Process(im, pixelaspect);
                 }
-
-                // Calulate the offset relative to the mask from whence to take the mask
-                int xOffset = (width_n - imageSrc.Width) / 2;
-                int yOffset = (height_n - imageSrc.Height) / 2;
-                // Pointer to first byte in mask at offset from beginning of buffer
-                IntPtr ptrMask = new IntPtr(im.Scan0.ToInt64() + yOffset * im.Stride + xOffset * 4);
-                // arguments to MaskMultiply change based on inverted flag
-                double maskScale = 1;
-                double maskOffset = 0;
-                if (inverted)
-                {
-                    // Inverting as 255 minus the value makes the rectangle clear and the area
-                    // outside it opaque.
-                    maskScale = -1; maskOffset = 255;
-                }
-
-                // Multiply the mask into the image
-                MaskMultiply(imageSrc.Scan0, imageSrc.Stride, ptrMask,
-                    im.Stride,
-                    imageSrc.Width, imageSrc.Height, 0, maskScale, maskOffset);
             }
+
+            // Calulate the offset relative to the mask from whence to take the mask
+            int xOffset = (width_n - imageSrc.Width) / 2;
+            int yOffset = (height_n - imageSrc.Height) / 2;
+            // Pointer to first byte in mask at offset from beginning of buffer
+            IntPtr ptrMask = new IntPtr(im.Scan0.ToInt64() + yOffset * im.Stride + xOffset * 4);
+            // arguments to MaskMultiply change based on inverted flag
+            double maskScale = 1;
+            double maskOffset = 0;
+            if (inverted)
+            {
+                // Inverting as 255 minus the value makes the rectangle clear and the area
+                // outside it opaque.
+                maskScale = -1; maskOffset = 255;
+            }
+
+            // Multiply the mask into the image
+            MaskMultiply(imageSrc.Scan0, imageSrc.Stride, ptrMask,
+                im.Stride,
+                imageSrc.Width, imageSrc.Height, 0, maskScale, maskOffset);
             im.Dispose();
             return imageSrc;
         }

@@ -31,14 +31,14 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         }
 
         /// <summary>
-        /// Copies size, aspect, zoom, offset and background only. Em scale is not carried over; the
-        /// copy gets the default 0.1.
+        /// Copies size, aspect, zoom, offset, background and em scale.
         /// </summary>
         public RenderSettings Clone()
         {
             RenderSettings output = new RenderSettings(width, height, pixelAspect, zoom);
             output.offset = offset;
             output.background = background;
+            output.emScale = emScale;
 
             return output;
         }

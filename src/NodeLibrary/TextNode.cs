@@ -165,6 +165,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 
             if (pushed)
                 gs.PopTextRenderingHint();
+            sf.Dispose();
         }
     }
 }

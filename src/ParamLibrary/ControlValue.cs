@@ -130,11 +130,12 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
                 }
                 else
                 {
-                    // Re-locking a split point turns it into a single adjustable point; other
-                    // types are left as they are.
+                    // Re-locking a split point turns it into a single adjustable point, which
+                    // mirrors the outgoing tangent into the incoming one; other types are left as
+                    // they are.
                     if (segment == SegmentType.SplitAdjustable)
                     {
-                        segment = SegmentType.Adjustable;
+                        Type = SegmentType.Adjustable;
                     }
                 }
             }
