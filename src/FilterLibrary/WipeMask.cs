@@ -43,10 +43,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         /// </summary>
         private double ShortestDistance(PointD pt0, PointD pt1, PointD pt)
         {
-            PointD points = pt1 - pt0;
-            double num1 = ((pt0.Y - pt1.Y) * pt.X) + ((pt1.X - pt0.X) * pt.Y) +
-                          ((pt0.X * pt1.Y - pt1.X * pt0.Y) / points.Magnitude);
-            return num1;
+            PointD direction = pt1 - pt0;
+            return ((pt0.Y - pt1.Y) * pt.X) + ((pt1.X - pt0.X) * pt.Y) +
+                   ((pt0.X * pt1.Y - pt1.X * pt0.Y) / direction.Magnitude);
         }
 
         private ImageLock WipeMask_ProcessCore(ImageLock imageSrc, double pixelaspect)
