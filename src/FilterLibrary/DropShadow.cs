@@ -3,7 +3,7 @@ using Sony.RaldaVo.TextGen.CorePrimitives;
 using Sony.RaldaVo.TextGen.CoreGraphics;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
 using Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary;
-using In = Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.Resources.DisplayStrings;
+using Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.Resources;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
@@ -265,11 +265,11 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		string EffectDisplayString( System.Type type )
 		{
 			if (type == typeof(GaussianBlur))
-				return In._Blur;
+				return DisplayStrings._Blur;
 			if (type == typeof(DropShadow))
-				return In._Drop_Shadow;
+				return DisplayStrings._Drop_Shadow;
 			if (type == typeof(Glow))
-				return In._Glow;
+				return DisplayStrings._Glow;
 			// Types other than the three built-ins get an empty label, so custom items may draw
 			// with no text.
 			return String.Empty;

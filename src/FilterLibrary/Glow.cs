@@ -3,7 +3,6 @@ using Sony.RaldaVo.TextGen.CorePrimitives;
 using Sony.RaldaVo.TextGen.CoreGraphics;
 using Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary;
 using Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary;
-using In = Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary.Resources.DisplayStrings;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 using Sony.RaldaVo.TextGen.CoreGraphics.PrimitiveLibrary;
