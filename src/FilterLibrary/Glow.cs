@@ -116,10 +116,10 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 					{
 						blur.ChannelBlurOffset = 0.0;
 						blur.ChannelBlurScale = 1.0;
-						Gradient gradientInner = new Gradient();
-						gradientInner.AddGradientPoint(0.0, XmlColorFloat.FromArgb( 0.0f, 0, 0, 0));
-						gradientInner.AddGradientPoint(1.0, color);
-						lut = gradientInner.GetLUT(256);
+						Gradient gradientOuter = new Gradient();
+						gradientOuter.AddGradientPoint(0.0, XmlColorFloat.FromArgb( 0.0f, 0, 0, 0));
+						gradientOuter.AddGradientPoint(1.0, color);
+						lut = gradientOuter.GetLUT(256);
 					}
 					using (ImageLock imageCopyBlur = blur.Process(imageCopy, pixelAspect))
 					{
