@@ -146,19 +146,19 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         {
             if (stretch > 0.0)
             {
-                ARGBPACKED[] ll_lut = new ARGBPACKED[256];
+                ARGBPACKED[] stretchLut = new ARGBPACKED[256];
                 for (int i = 0; i < 256; ++i)
                 {
                     // Stretch scales brightness by up to 20%, e.g. stretch 1 maps 200 to 240.5 and
                     // then to 240, with results clamped at 255. Alpha is passed through unchanged.
-                    byte v = (byte)System.Math.Min((double)(i * (1.0 + (stretch * 0.2))) + 0.5, 255.0);
-                    ll_lut[i].b = v;
-                    ll_lut[i].g = v;
-                    ll_lut[i].r = v;
-                    ll_lut[i].a = (byte)i;
+                    byte v = (byte)System.Math.Min(i * (1.0 + (stretch * 0.2)) + 0.5, 255.0);
+                    stretchLut[i].b = v;
+                    stretchLut[i].g = v;
+                    stretchLut[i].r = v;
+                    stretchLut[i].a = (byte)i;
                 }
 
-                LutWithAlphaClampNative(image.Scan0, image.Stride, image.Width, image.Height, ll_lut);
+                LutWithAlphaClampNative(image.Scan0, image.Stride, image.Width, image.Height, stretchLut);
             }
 
             if (strength > 0.0)
