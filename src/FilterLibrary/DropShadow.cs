@@ -288,7 +288,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 		{
 			get
 			{
-				return EffectsCollection.StaticConstructor.Instance;
+				return StaticConstructor.Instance;
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 
 					// Setting the reference scale to the preview width makes relative filter
 					// amounts scale to the thumbnail.
-					filterItem.Filter.ReferenceScale = (double)w;
+					filterItem.Filter.ReferenceScale = w;
 					// The filter runs in place on tmpImage, so the bitmap is rebuilt from it
 					// afterwards to pick up the effect.
 					filterItem.Filter.Process(tmpImage, 1.0);

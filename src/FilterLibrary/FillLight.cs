@@ -117,7 +117,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 				// 127.
 				for (int i = 0; i < 128; i++)
 				{
-					double position = (double)i / (127.0);
+					double position = i / 127.0;
 					double v = curve.Evaluate(position);
 
 					XmlColorFloat neutralGray = XmlColorFloat.FromArgb(1.0f, (float)v, (float)v, (float)v);

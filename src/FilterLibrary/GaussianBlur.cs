@@ -150,7 +150,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
 			return ResManager.GetDisplayString(typeof(GaussianBlur), "_Gaussian_Blur");
 		}
 
-		public override System.Drawing.RectangleF ModifyBoundingRect(System.Drawing.RectangleF rect, double pixelAspect)
+		public override RectangleF ModifyBoundingRect(RectangleF rect, double pixelAspect)
 		{
 			RectangleF ret = rect;
 			if (Enabled && ExpandBoundingBox)

@@ -133,7 +133,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             double s = applyEmScale ? emScale : 1.0;
             mat.Scale((float)(1.0 / pixelAspect), 1f);
 
-            mat.Translate((float)(aspect * hh), (float)(1.0 * hh));
+            mat.Translate((float)(aspect * hh), (float)hh);
             mat.Scale((float)(hh * zoom * s), (float)(hh * zoom * s));
 
             mat.Translate((float)(offset.X/s), (float)(offset.Y/s));
@@ -180,7 +180,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
             // halves it.
             var newExtent = extent*this.zoom/zoom;
 
-            var diff = topLeft + uv*extent - uv*(newExtent);
+            var diff = topLeft + uv*extent - uv*newExtent;
 
 
             double aspect = width*pixelAspect/height;

@@ -12,14 +12,14 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
     {
         private MaskDefinition mask;
         private MaskDefinition.Type type = MaskDefinition.Type.Wipe;
-        private SimpleMask.MaskMode mode;
+        private MaskMode mode;
 
         public SimpleMask()
-            : this(MaskDefinition.Type.Wipe, SimpleMask.MaskMode.Disabled)
+            : this(MaskDefinition.Type.Wipe, MaskMode.Disabled)
         {
         }
 
-        public SimpleMask(MaskDefinition.Type type, SimpleMask.MaskMode mode)
+        public SimpleMask(MaskDefinition.Type type, MaskMode mode)
         {
             ProcessCore += SimpleMask_ProcessCore;
             Type = type;
@@ -33,7 +33,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.FilterLibrary
         }
 
         [DisplayAttribute("Mask mode")]
-        public SimpleMask.MaskMode Mode
+        public MaskMode Mode
         {
             get
             {

@@ -235,7 +235,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.ParamLibrary
             switch (c1.Type)
             {
                 case SegmentType.Linear:
-                    return v0 + range * (dt);
+                    return v0 + range * dt;
 
                 case SegmentType.Slow:
                     return v0 + range * dt * dt;
