@@ -82,8 +82,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
             {
                 if (font != null)
                 {
-                    TypeConverter t;
-                    t = TypeDescriptor.GetConverter(typeof(Font));
+                    TypeConverter t = TypeDescriptor.GetConverter(typeof(Font));
                     return t.ConvertToInvariantString(font);
                 }
                 return null;
@@ -91,8 +90,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary
 
             set
             {
-                TypeConverter t;
-                t = TypeDescriptor.GetConverter(typeof(Font));
+                TypeConverter t = TypeDescriptor.GetConverter(typeof(Font));
 
                 // An unparsable descriptor leaves the current font in place; the old font is
                 // disposed only after the new one parses.

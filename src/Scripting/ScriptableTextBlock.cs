@@ -87,7 +87,6 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.Scripting
 
 		void editContext_Edited(MetaTextNode node, MetaTextNode.EditContext.EditOperation editOp)
 		{
-			Titler titler = this.titler;
 			Timeline timeline = titler.AnimationTimeline;
 			// The sentinel only signals the end of a batch: the node's statistics are refreshed
 			// and no row is touched.

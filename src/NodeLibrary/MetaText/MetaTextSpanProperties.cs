@@ -359,8 +359,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 			object objCompare = DataBinding.GetProperty(compare, binding);
 
 			// Returning false stops IterateThroughPropertyValues at the first leaf that differs.
-			bool equivalent = IsEquivalent(objThis, objCompare);
-			return equivalent;
+			return IsEquivalent(objThis, objCompare);
 		}
 		
 		/// <summary>
@@ -486,8 +485,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 		/// </summary>
 		static FontStyle WindowsFontStyle(FontStyleEnum fontStyle)
 		{
-			FontStyleEnum style = fontStyle;
-			switch (style)
+			switch (fontStyle)
 			{
 				case FontStyleEnum.Normal:
 					return FontStyles.Normal;
@@ -504,8 +502,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 		/// </summary>
 		static FontWeight WindowsFontWeight(FontWeightEnum weight)
 		{
-			FontWeightEnum style = weight;
-			switch (style)
+			switch (weight)
 			{
 				case FontWeightEnum.Thin:
 					return FontWeights.Thin;
@@ -636,7 +633,7 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.NodeLibrary.MetaText
 			}
 
 			/// <summary>
-			/// Typophrafic and Cmap fonts
+			/// Typographic and Cmap fonts
 			/// </summary>
 			public override Typeface Typeface
 			{
