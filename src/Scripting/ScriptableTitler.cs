@@ -36,10 +36,9 @@ namespace Sony.RaldaVo.TextGen.CoreGraphics.Scripting
 			// One proxy is built per MetaTextNode, in the same order. RemoveBlockAt relies on a
 			// list index and a node index pointing at the same block.
 			blocks = new List<ScriptableTextBlock>();
-			ScriptableTextBlock stb;
 			foreach (MetaTextNode node in titler.MetaTextNodes)
 			{
-				stb = new ScriptableTextBlock(titler, node);
+				ScriptableTextBlock stb = new ScriptableTextBlock(titler, node);
 				// Each block change is forwarded through this titler's Modified event.
 				stb.Modified += new ScriptableTextBlock.ModifyNotification(ScriptableBlockModified);
 				blocks.Add(stb);
